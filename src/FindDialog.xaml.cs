@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.ComponentModel;
-using BelneLia.PIMS.AO.XLPTCWrapper.DataInterchange;
 
 namespace BelneLia.PIMS.AO.XLPTCViewer
 {

@@ -1,4 +1,3 @@
-using BelneLia.PIMS.AO.XLPTCWrapper.DataInterchange;
 using System.ComponentModel;
 using System.Windows;
 
