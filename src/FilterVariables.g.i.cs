@@ -243,6 +243,55 @@ namespace BelneLia.PIMS.AO.XLPTCViewer {
             private set { SetValue(RowsPropertyKey, value); }
         }
 
+        private static readonly System.Windows.DependencyPropertyKey ModelNamePropertyKey =
+          DependencyProperty.RegisterReadOnly("ModelName", typeof(string), typeof(DataTable), new PropertyMetadata());
+        public static readonly DependencyProperty ModelNameProperty =
+          ModelNamePropertyKey.DependencyProperty;
+        public string ModelName
+        {
+            get { return (string)GetValue(ModelNameProperty); }
+            internal set { SetValue(ModelNamePropertyKey, value); }
+        }
+
+        private static readonly System.Windows.DependencyPropertyKey CaseNumberPropertyKey =
+          DependencyProperty.RegisterReadOnly("CaseNumber", typeof(string), typeof(DataTable), new PropertyMetadata());
+        public static readonly DependencyProperty CaseNumberProperty =
+          CaseNumberPropertyKey.DependencyProperty;
+        public string CaseNumber
+        {
+            get { return (string)GetValue(CaseNumberProperty); }
+            internal set { SetValue(CaseNumberPropertyKey, value); }
+        }
+
+        // The description is edited in place; an edit goes to the document and makes it dirty.
+        public static readonly DependencyProperty CaseNameProperty =
+          DependencyProperty.Register("CaseName", typeof(string), typeof(DataTable), new PropertyMetadata(OnCaseNameChanged));
+        public string CaseName
+        {
+            get { return (string)GetValue(CaseNameProperty); }
+            set { SetValue(CaseNameProperty, value); }
+        }
+
+        private static void OnCaseNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var owner = ((DataTable)d).Owner;
+            if (owner.CaseDescription != (string)e.NewValue)
+            {
+                owner.CaseDescription = (string)e.NewValue;
+                owner.IsDirty = true;
+            }
+        }
+
+        private static readonly System.Windows.DependencyPropertyKey TimeStampPropertyKey =
+          DependencyProperty.RegisterReadOnly("TimeStamp", typeof(string), typeof(DataTable), new PropertyMetadata());
+        public static readonly DependencyProperty TimeStampProperty =
+          TimeStampPropertyKey.DependencyProperty;
+        public string TimeStamp
+        {
+            get { return (string)GetValue(TimeStampProperty); }
+            internal set { SetValue(TimeStampPropertyKey, value); }
+        }
+
         private List<DataRow> _rows;
         internal List<DataColumn> _columns;
         internal Dictionary<string, DataColumn> _columnFinder;
