@@ -515,7 +515,7 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
 
         private void ChooserDeleteExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-
+            this.swapChooser_OnDoubleClick(sender, null);
         }
 
         private void ChooserPasteExecuted(object sender, ExecutedRoutedEventArgs e)
@@ -829,6 +829,7 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
 
         private void OnSensitivtyMessage(int severity, String message)
         {
+            this.CalculationStatus = message;
         }
 
         public static string SelectedFont {
