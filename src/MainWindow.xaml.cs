@@ -574,6 +574,7 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
         /// </summary>
         void ActiveDocument_SwapCompleted2(object sender, SuccessEventArg e)
         {
+            (sender as TrancolDocument).SwapCompleted -= ActiveDocument_SwapCompleted2;
             this.resultGrid.IsEnabled = true;
             this.SwapChooser.IsEnabled = true;
             if (!e.Success)
@@ -585,6 +586,7 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
 
         void ActiveDocument_SwapCompleted(object sender, SuccessEventArg e)
         {
+            (sender as TrancolDocument).SwapCompleted -= ActiveDocument_SwapCompleted;
             this.resultGrid.IsEnabled = true;
             this.SwapChooser.IsEnabled = true;
             if (!e.Success)
@@ -740,7 +742,7 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
 
                 if (this.costColumn.CellStyle == null)
                 {
-                    this.costColumn.CellStyle = new Style(typeof(DataGridCell), this.FindResource(typeof(DataGridCell)) as Style);
+                    this.costColumn.CellStyle = new Style(typeof(DataGridCell), this.resultGrid.FindResource(typeof(DataGridCell)) as Style);
                     this.costColumn.CellStyle.Setters.Add(new Setter(DataGridCell.BackgroundProperty, backgroundbind));
                 }
 
@@ -771,7 +773,7 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
                     // Each cell style is based on the grid's own DataGridCell style, so the XAML
                     // triggers for keyboard focus and the red selection border still apply
                     // underneath the bound brushes.
-                    Style bindingStyle = new Style(typeof(DataGridCell), this.FindResource(typeof(DataGridCell)) as Style);
+                    Style bindingStyle = new Style(typeof(DataGridCell), this.resultGrid.FindResource(typeof(DataGridCell)) as Style);
                     bindingStyle.Setters.Add(new Setter(DataGridCell.BackgroundProperty, backgroundbind));
                     bindingStyle.Setters.Add(new Setter(DataGridCell.ForegroundProperty, fontcolorbind));
                     bindingStyle.Setters.Add(new Setter(DataGridCell.BorderBrushProperty, borderbind));

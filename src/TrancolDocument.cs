@@ -206,6 +206,8 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
             if (!deferCalculation)
             {
                 string message = this.Calculate();
+                if (message != null)
+                    this.owner.CalculationStatus = message;
                 if (this.SwapCompleted != null)
                     this.SwapCompleted(this, new SuccessEventArg() { Success = message == null });
             }
