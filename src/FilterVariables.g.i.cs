@@ -514,6 +514,10 @@ namespace BelneLia.PIMS.AO.XLPTCViewer {
 
             if (dialog.ShowDialog().GetValueOrDefault(false))
             {
+                var rowInclude = new List<string>(RowInclude);
+                var rowExclude = new List<string>(RowExclude);
+                var colInclude = new List<string>(ColumnInclude);
+                var colExclude = new List<string>(ColumnExclude);
                 RowInclude.Clear();
                 RowExclude.Clear();
                 ColumnInclude.Clear();
@@ -521,7 +525,7 @@ namespace BelneLia.PIMS.AO.XLPTCViewer {
 
                 try
                 {
-                    using (var reader = new BinaryReader(File.Open(dialog.FileName, FileMode.Open)))
+                    using (var reader = new BinaryReader(File.OpenRead(dialog.FileName)))
                     {
                         ReadFilterList(reader, RowInclude);
                         ReadFilterList(reader, RowExclude);
@@ -529,8 +533,10 @@ namespace BelneLia.PIMS.AO.XLPTCViewer {
                         ReadFilterList(reader, ColumnExclude);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    SetCurrentFilter(rowInclude, rowExclude, colInclude, colExclude);
+                    MessageBox.Show(this, String.Format(Properties.Resources.CannotOpen, dialog.FileName, ex.Message), Title, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
         }
@@ -556,8 +562,9 @@ namespace BelneLia.PIMS.AO.XLPTCViewer {
                         WriteFilterList(writer, ColumnExclude);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    MessageBox.Show(this, String.Format(Properties.Resources.CannotSave, dialog.FileName, ex.Message), Title, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
         }

@@ -978,7 +978,12 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
                     this.resultGrid.IsEnabled = false;
                     this.SwapChooser.IsEnabled = false;
                     this.ActiveDocument.SwapCompleted += ActiveDocument_SwapCompleted2;
-                    this.ActiveDocument.AddSwap(item.Item1, item.Item2, false);
+                    if (!this.ActiveDocument.AddSwap(item.Item1, item.Item2, false))
+                    {
+                        this.ActiveDocument.SwapCompleted -= ActiveDocument_SwapCompleted2;
+                        this.resultGrid.IsEnabled = true;
+                        this.SwapChooser.IsEnabled = true;
+                    }
                 }
             }
         }

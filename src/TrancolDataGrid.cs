@@ -104,6 +104,14 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
                 // Marking the event handled stops the grid's default SortDescriptions sort from
                 // running alongside CustomSort.
                 e.Handled = true;
+                // CustomSort sorts by one column only, so every other column loses its arrow.
+                foreach (DataGridColumn column in this.Columns)
+                {
+                    if (column != textColumn)
+                    {
+                        column.SortDirection = null;
+                    }
+                }
                 IComparer sorter = null;
                 ListSortDirection? sortDir = null;
                 if (textColumn.SortDirection == null)
