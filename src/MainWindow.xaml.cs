@@ -572,9 +572,9 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
         /// Completion for swaps removed with a row's "-" button. The grid is rebuilt but not
         /// scrolled.
         /// </summary>
-        void ActiveDocument_SwapCompleted2(object sender, SuccessEventArg e)
+        void ActiveDocument_DeleteSwapCompleted(object sender, SuccessEventArg e)
         {
-            (sender as TrancolDocument).SwapCompleted -= ActiveDocument_SwapCompleted2;
+            (sender as TrancolDocument).SwapCompleted -= ActiveDocument_DeleteSwapCompleted;
             this.resultGrid.IsEnabled = true;
             this.SwapChooser.IsEnabled = true;
             if (!e.Success)
@@ -977,10 +977,10 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
                 {
                     this.resultGrid.IsEnabled = false;
                     this.SwapChooser.IsEnabled = false;
-                    this.ActiveDocument.SwapCompleted += ActiveDocument_SwapCompleted2;
+                    this.ActiveDocument.SwapCompleted += ActiveDocument_DeleteSwapCompleted;
                     if (!this.ActiveDocument.AddSwap(item.Item1, item.Item2, false))
                     {
-                        this.ActiveDocument.SwapCompleted -= ActiveDocument_SwapCompleted2;
+                        this.ActiveDocument.SwapCompleted -= ActiveDocument_DeleteSwapCompleted;
                         this.resultGrid.IsEnabled = true;
                         this.SwapChooser.IsEnabled = true;
                     }
