@@ -125,10 +125,10 @@ namespace BelneLia.PIMS.AO.XLPTCViewer {
         }
 
         private readonly bool _setParentTableInCtor;
-        internal void InternalSetDataTable(DataTable parenTable)
+        internal void InternalSetDataTable(DataTable parentTable)
         {
             if (!_setParentTableInCtor)
-                this.DataTable = parenTable;
+                this.DataTable = parentTable;
         }
 
         public DataRow()

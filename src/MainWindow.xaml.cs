@@ -47,7 +47,7 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
         private static string _selectedFont = null;
         private bool fullExport = false;
 
-        private Control currentHiglightedCell;
+        private Control currentHighlightedCell;
         private DispatcherTimer flasher;
         private int flashCount;
 
@@ -129,7 +129,7 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
                 Mouse.OverrideCursor = Cursors.Wait;
                 // The callback is registered before the document opens, so messages raised during
                 // the open are delivered.
-                XlsSensFunctions.SetMessageCallback(this.OnSensitivtyMessage);
+                XlsSensFunctions.SetMessageCallback(this.OnSensitivityMessage);
                 TrancolDocument doc = new TrancolDocument(this);
                 doc.FinishedOpen += doc_FinishedOpen;
                 doc.OpenDocument(args[1]);
@@ -170,12 +170,12 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
                 if (doc.EconomicView)
                 {
                     this.economicViewMenu.IsChecked = true;
-                    this.sensitivyViewMenu.IsChecked = false;
+                    this.sensitivityViewMenu.IsChecked = false;
                 }
                 else
                 {
                     this.economicViewMenu.IsChecked = false;
-                    this.sensitivyViewMenu.IsChecked = true;
+                    this.sensitivityViewMenu.IsChecked = true;
                 }
                 // ActiveDocument is a plain property, so bindings see a new document only when
                 // this notification is raised.
@@ -230,7 +230,7 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
                 }
 
                 Mouse.OverrideCursor = Cursors.Wait;
-                XlsSensFunctions.SetMessageCallback(this.OnSensitivtyMessage);
+                XlsSensFunctions.SetMessageCallback(this.OnSensitivityMessage);
                 TrancolDocument doc = new TrancolDocument(this);
                 doc.FinishedOpen += doc_FinishedOpen;
                 // A null path means the document asks for the file itself. ActiveDocument is
@@ -342,13 +342,13 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
             else if (e.Command.Equals(MainWindow.ToggleViewCommand))
             {
                 // Both items are flipped together so exactly one view stays checked.
-                this.sensitivyViewMenu.IsChecked = !this.sensitivyViewMenu.IsChecked;
+                this.sensitivityViewMenu.IsChecked = !this.sensitivityViewMenu.IsChecked;
                 this.economicViewMenu.IsChecked = !this.economicViewMenu.IsChecked;
                 if (this.ActiveDocument != null)
                 {
                     // SetView is passed true for the sensitivity view and false for the economic
                     // view.
-                    this.ActiveDocument.SetView(this.sensitivyViewMenu.IsChecked);
+                    this.ActiveDocument.SetView(this.sensitivityViewMenu.IsChecked);
                     this.RefreshResultsGrid();
                 }
             }
@@ -829,7 +829,7 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
             Mouse.OverrideCursor = oldCursor;
         }
 
-        private void OnSensitivtyMessage(int severity, String message)
+        private void OnSensitivityMessage(int severity, String message)
         {
             this.CalculationStatus = message;
         }
@@ -879,13 +879,13 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
         {
             // Clicking the checked item unchecks it, so the other item is checked to keep exactly
             // one view selected.
-            if (this.sensitivyViewMenu.IsChecked)
+            if (this.sensitivityViewMenu.IsChecked)
                 this.economicViewMenu.IsChecked = false;
             else
                 this.economicViewMenu.IsChecked = true;
             if (this.ActiveDocument != null)
             {
-                this.ActiveDocument.SetView(this.sensitivyViewMenu.IsChecked);
+                this.ActiveDocument.SetView(this.sensitivityViewMenu.IsChecked);
                 this.RefreshResultsGrid();
             }
         }
@@ -893,11 +893,11 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
         private void Economic_Click(object sender, RoutedEventArgs e)
         {
             if (this.economicViewMenu.IsChecked)
-                this.sensitivyViewMenu.IsChecked = false;
+                this.sensitivityViewMenu.IsChecked = false;
             else
-                this.sensitivyViewMenu.IsChecked = true;
+                this.sensitivityViewMenu.IsChecked = true;
             if (this.ActiveDocument != null)
-                this.ActiveDocument.SetView(this.sensitivyViewMenu.IsChecked);
+                this.ActiveDocument.SetView(this.sensitivityViewMenu.IsChecked);
             if (this.ActiveDocument != null)
                 this.RefreshResultsGrid();
         }
@@ -991,14 +991,14 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
         private void FlashCell(Control flashMe)
         {
             // flash of course must be for only display, thus we shouldn't really use the Background or Foreground of the control because we'd have to bind back to the core object for that right now.
-            if (this.currentHiglightedCell != null)
+            if (this.currentHighlightedCell != null)
             {
-                this.currentHiglightedCell.SetValue(DataGridRow.BackgroundProperty, DependencyProperty.UnsetValue);
-                this.currentHiglightedCell.SetValue(DataGridRow.ForegroundProperty, DependencyProperty.UnsetValue);
-                this.currentHiglightedCell = null;
+                this.currentHighlightedCell.SetValue(DataGridRow.BackgroundProperty, DependencyProperty.UnsetValue);
+                this.currentHighlightedCell.SetValue(DataGridRow.ForegroundProperty, DependencyProperty.UnsetValue);
+                this.currentHighlightedCell = null;
             }
             if (flashMe != null)
-                this.currentHiglightedCell = flashMe;
+                this.currentHighlightedCell = flashMe;
 
             // Restarting resets the count. The single timer is created once and reused for every
             // flash.
@@ -1015,18 +1015,18 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
         void flasher_Tick(object sender, EventArgs e)
         {
             flashCount++;
-            if (this.currentHiglightedCell != null)
+            if (this.currentHighlightedCell != null)
             {
                 if (flashCount % 2 == 0)
                 {
-                    this.currentHiglightedCell.SetValue(DataGridRow.BackgroundProperty, DependencyProperty.UnsetValue);
-                    this.currentHiglightedCell.SetValue(DataGridRow.ForegroundProperty, DependencyProperty.UnsetValue);
+                    this.currentHighlightedCell.SetValue(DataGridRow.BackgroundProperty, DependencyProperty.UnsetValue);
+                    this.currentHighlightedCell.SetValue(DataGridRow.ForegroundProperty, DependencyProperty.UnsetValue);
                     
                 }
                 else
                 {
-                    this.currentHiglightedCell.SetValue(DataGridRow.BackgroundProperty, MainWindow.HighlightBrush);
-                    this.currentHiglightedCell.SetValue(DataGridRow.ForegroundProperty, MainWindow.HighlightForegroundBrush);
+                    this.currentHighlightedCell.SetValue(DataGridRow.BackgroundProperty, MainWindow.HighlightBrush);
+                    this.currentHighlightedCell.SetValue(DataGridRow.ForegroundProperty, MainWindow.HighlightForegroundBrush);
                 }
             }
             // Ten ticks at 250 ms give 2.5 s. Odd ticks highlight and even ticks clear, so the
