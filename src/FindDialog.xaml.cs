@@ -63,7 +63,7 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
             allvars.Sort();
         }
 
-        private void ListView_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void listVars_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             if(listVars.SelectedItem != null && listVars.SelectedItem.ToString() != StartSearch && listVars.SelectedItem.ToString() != NotFound)
             {
@@ -144,14 +144,14 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
             else
             {
                 // Case-insensitive prefix match where each '*' stands for exactly one character.
-                // For example, "a*c" matches "ABC1" but not "AB". The length check keeps var[c] in
+                // For example, "a*c" matches "ABC1" but not "AB". The length check keeps name[c] in
                 // range.
-                FilteredVariables = new ObservableCollection<string>(allvars.Where(var =>
+                FilteredVariables = new ObservableCollection<string>(allvars.Where(name =>
                 {
-                    if (var.Length < filter.Length) return false;
+                    if (name.Length < filter.Length) return false;
                     for(int c = 0; c < filter.Length; c++)
                     {
-                        if (filter[c] != '*' && char.ToLower(filter[c]) != char.ToLower(var[c])) return false;
+                        if (filter[c] != '*' && char.ToLower(filter[c]) != char.ToLower(name[c])) return false;
 
                     }
                     return true;
