@@ -268,7 +268,7 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
             htmlWriter.WriteBreak();
             htmlWriter.AddAttribute(HtmlTextWriterAttribute.Href, String.Format("#page_{0}", pageNumber + 1));
             htmlWriter.RenderBeginTag("a");
-            htmlWriter.Write(String.Format("Next Page"));
+            htmlWriter.Write("Next Page");
             htmlWriter.RenderEndTag();
             htmlWriter.WriteBreak();
             // On page 1 the Previous Page anchor gets no href, so it renders as plain text.
@@ -277,12 +277,12 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
             if (pageNumber != 1)
                 htmlWriter.AddAttribute(HtmlTextWriterAttribute.Href, String.Format("#page_{0}", pageNumber - 1));
             htmlWriter.RenderBeginTag("a");
-            htmlWriter.Write(String.Format("Previous Page"));
+            htmlWriter.Write("Previous Page");
             htmlWriter.RenderEndTag();
             htmlWriter.WriteBreak();
             htmlWriter.AddAttribute(HtmlTextWriterAttribute.Href, "#page_1");
             htmlWriter.RenderBeginTag("a");
-            htmlWriter.Write(String.Format("Back to Top"));
+            htmlWriter.Write("Back to Top");
             htmlWriter.RenderEndTag();
             htmlWriter.WriteBreak();
             htmlWriter.RenderEndTag();

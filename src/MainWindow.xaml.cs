@@ -923,17 +923,15 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
             this.CaseNameValueEditor.Visibility = System.Windows.Visibility.Visible;
             // The editor's binding updates only explicitly. The text is reloaded from CaseName so
             // text left over from an earlier cancelled edit is not shown.
-            var e2 = CaseNameValueEditor.GetBindingExpression(TextBox.TextProperty);
-            e2.UpdateTarget();
+            CaseNameValueEditor.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
             this.CaseNameValueEditor.Focus();
             CaseNameValueEditor.LostFocus += CaseNameValueEditor_LostFocus;
         }
 
         void CaseNameValueEditor_LostFocus(object sender, RoutedEventArgs e)
         {
-            var e2 = CaseNameValueEditor.GetBindingExpression(TextBox.TextProperty);
             // Losing focus commits the edit, then hides the editor and detaches this handler.
-            e2.UpdateSource();
+            CaseNameValueEditor.GetBindingExpression(TextBox.TextProperty).UpdateSource();
             CaseNameValueEditor.LostFocus -= CaseNameValueEditor_LostFocus;
             this.CaseNameValueEditor.Visibility = System.Windows.Visibility.Hidden; 
 
@@ -958,8 +956,7 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
                 // AcceptsReturn from inserting a line break.
                 if (String.IsNullOrEmpty(CaseNameValueEditor.SelectedText))
                 {
-                    var e2 = CaseNameValueEditor.GetBindingExpression(TextBox.TextProperty);
-                    e2.UpdateSource();
+                    CaseNameValueEditor.GetBindingExpression(TextBox.TextProperty).UpdateSource();
                     e.Handled = true;
                     CaseNameValueEditor.LostFocus -= CaseNameValueEditor_LostFocus;
                     this.CaseNameValueEditor.Visibility = System.Windows.Visibility.Hidden; 

@@ -23,7 +23,7 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
         /// </summary>
         internal Control FindColumnHeader(String columnName)
         {
-            DataGridColumnHeadersPresenter columnPresenter = GetVisualChild<DataGridColumnHeadersPresenter>(this as DataGrid);
+            DataGridColumnHeadersPresenter columnPresenter = GetVisualChild<DataGridColumnHeadersPresenter>(this);
             if (columnPresenter != null)
             {
                 DataGridCellsPanel columnPanel = GetVisualChild<DataGridCellsPanel>(columnPresenter);
