@@ -198,7 +198,7 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
                         pageRows.Add(rows[i]);
                     }
 
-                    Page(htmlWriter, doc, page++, cols, columns, pageRows);
+                    WritePage(htmlWriter, doc, page++, cols, columns, pageRows);
                 }
             }
 
@@ -211,7 +211,7 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
         /// The data table has a row-name column, a Cost column and this column set's slice of
         /// columns. The rows list is already limited to this page.
         /// </summary>
-        internal static void Page(HtmlTextWriter htmlWriter, TrancolDocument doc, int pageNumber, int columnSet, List<DataColumn> columns, List<DataRow> rows)
+        internal static void WritePage(HtmlTextWriter htmlWriter, TrancolDocument doc, int pageNumber, int columnSet, List<DataColumn> columns, List<DataRow> rows)
         {
             // Each page div forces a print page break. This makes every row/column set a separate
             // printed page.
