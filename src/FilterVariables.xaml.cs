@@ -611,7 +611,7 @@ namespace BelneLia.PIMS.AO.XLPTCViewer {
             HandleFilterEntry(enterRowExclude, RowExclude, e);
         }
 
-        private void IncludeDelete_Click(object sender, RoutedEventArgs e)
+        private void ColumnIncludeDelete_Click(object sender, RoutedEventArgs e)
         {
             if (sender is Button)
             {
@@ -620,7 +620,7 @@ namespace BelneLia.PIMS.AO.XLPTCViewer {
             }
         }
 
-        private void ExcludeDelete_Click(object sender, RoutedEventArgs e)
+        private void ColumnExcludeDelete_Click(object sender, RoutedEventArgs e)
         {
             if (sender is Button)
             {

@@ -147,12 +147,12 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
             htmlWriter.RenderBeginTag(HtmlTextWriterTag.Body);
 
             int totalColumnSets = 1;
-            ObservableCollection<DataColumn> src_columns = fullReport ? doc.Results.AllColumns : doc.Results.Columns;
-            List<DataColumn> columns = MainWindow.HtmlSort ? src_columns.OrderBy(c => c.Name).ToList() : src_columns.ToList();
-            if (src_columns != null)
-                totalColumnSets = ((src_columns.Count - 1) / (MainWindow.HtmlColumns - 2)) + 1;
+            ObservableCollection<DataColumn> sourceColumns = fullReport ? doc.Results.AllColumns : doc.Results.Columns;
+            List<DataColumn> columns = MainWindow.HtmlSort ? sourceColumns.OrderBy(c => c.Name).ToList() : sourceColumns.ToList();
+            if (sourceColumns != null)
+                totalColumnSets = ((sourceColumns.Count - 1) / (MainWindow.HtmlColumns - 2)) + 1;
 
-            ObservableCollection<DataRow> src_rows = fullReport ? doc.Results.AllRows : doc.Results.Rows;
+            ObservableCollection<DataRow> sourceRows = fullReport ? doc.Results.AllRows : doc.Results.Rows;
 
             List<DataRow> rows;
             if (MainWindow.HtmlSort == true)
@@ -161,36 +161,36 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
                 // With sorting on, the first three source rows stay at the top in their stored
                 // order. The comments name them DJ, OBJFN and Cost. This step needs at least three
                 // rows.
-                rows.Add(src_rows[0]);  // DJ
-                rows.Add(src_rows[1]);  // OBJFN
-                rows.Add(src_rows[2]);  // Cost
+                rows.Add(sourceRows[0]);  // DJ
+                rows.Add(sourceRows[1]);  // OBJFN
+                rows.Add(sourceRows[2]);  // Cost
                 // The remaining rows are sorted by name. Rows named DJ, OBJFN or Cost are filtered
                 // out by name, not by position.
-                rows.AddRange((src_rows.Where(r => r.Name != "DJ" && r.Name != "OBJFN" && r.Name != "Cost")).OrderBy(r => r.Name));
+                rows.AddRange((sourceRows.Where(r => r.Name != "DJ" && r.Name != "OBJFN" && r.Name != "Cost")).OrderBy(r => r.Name));
             }
             else
             {
-                rows = src_rows.ToList();
+                rows = sourceRows.ToList();
             }
 
             int totalRowSets = 1;
-            if (src_rows != null)
+            if (sourceRows != null)
                 totalRowSets = ((rows.Count - 1) / MainWindow.HtmlRows) + 1;
 
             int page = 1;
 
             // Column sets form the outer loop, so all row sets for one column set print before the
-            // next column set starts. The page number is cols * totalRowSets + rws + 1. The page_N
-            // anchors and the Next/Previous links depend on this numbering.
-            for (int cols = 0; cols < totalColumnSets; cols++)
+            // next column set starts. The page number is columnSet * totalRowSets + rowSet + 1. The
+            // page_N anchors and the Next/Previous links depend on this numbering.
+            for (int columnSet = 0; columnSet < totalColumnSets; columnSet++)
             {
-                for (int rws = 0; rws < totalRowSets; rws++)
+                for (int rowSet = 0; rowSet < totalRowSets; rowSet++)
                 {
                     List<DataRow> pageRows = new List<DataRow>();
 
-                    // This takes the slice [rws * HtmlRows, (rws + 1) * HtmlRows). The loop stops
-                    // early on the last, shorter set.
-                    for (int i = rws * MainWindow.HtmlRows; i < (rws + 1) * MainWindow.HtmlRows; i++)
+                    // This takes the slice [rowSet * HtmlRows, (rowSet + 1) * HtmlRows). The loop
+                    // stops early on the last, shorter set.
+                    for (int i = rowSet * MainWindow.HtmlRows; i < (rowSet + 1) * MainWindow.HtmlRows; i++)
                     {
                         if (i >= rows.Count)
                             break;
@@ -198,7 +198,7 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
                         pageRows.Add(rows[i]);
                     }
 
-                    WritePage(htmlWriter, doc, page++, cols, columns, pageRows);
+                    WritePage(htmlWriter, doc, page++, columnSet, columns, pageRows);
                 }
             }
 
