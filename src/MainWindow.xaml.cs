@@ -31,8 +31,8 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
         internal static Brush PivotWarningBrush = Brushes.LightGray;
         internal static Brush HighlightBrush = Brushes.OrangeRed;
         internal static Brush HighlightForegroundBrush = Brushes.White;
-        private IMultiValueConverter cellBorderConvert;
-        private IMultiValueConverter cellbackgroundConverter;
+        private IMultiValueConverter cellBorderConverter;
+        private IMultiValueConverter cellBackgroundConverter;
         private IMultiValueConverter pivotWarning;
         private IMultiValueConverter pivotFormatter;
 
@@ -85,8 +85,8 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
             HtmlSort = XLPTCViewer.Properties.Settings.Default.HtmlSort;
             HtmlFontSize = XLPTCViewer.Properties.Settings.Default.HtmlFontSize;
 
-            cellBorderConvert = new SelectionBorderFormatter();
-            cellbackgroundConverter = new SelectionFormatter();
+            cellBorderConverter = new SelectionBorderFormatter();
+            cellBackgroundConverter = new SelectionFormatter();
             pivotWarning = new EpsConverter();
             pivotFormatter = new PivotFormatter();
             this.Loaded += new RoutedEventHandler(MainWindow_Loaded);
@@ -736,7 +736,7 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
                 MultiBinding backgroundbind = new MultiBinding()
                 {
                     FallbackValue = Brushes.Transparent,
-                    Converter = cellbackgroundConverter,
+                    Converter = cellBackgroundConverter,
                     Bindings = { new Binding() }
                 };
 
@@ -754,13 +754,13 @@ namespace BelneLia.PIMS.AO.XLPTCViewer
                     backgroundbind = new MultiBinding()
                     {
                         FallbackValue = Brushes.Transparent,
-                        Converter = cellbackgroundConverter,
+                        Converter = cellBackgroundConverter,
                         Bindings = { new Binding(), new Binding("Swapped") { Source = idColumn }, new Binding("Name") { Source = idColumn } }
                     };
                     MultiBinding borderbind = new MultiBinding()
                     {
                         FallbackValue = Brushes.Transparent,
-                        Converter = cellBorderConvert,
+                        Converter = cellBorderConverter,
                         Bindings = { new Binding(), new Binding("Swapped") { Source = idColumn }, new Binding("Name") { Source = idColumn } }
                     };
                     MultiBinding fontcolorbind = new MultiBinding()
